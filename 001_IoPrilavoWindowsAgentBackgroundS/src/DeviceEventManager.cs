@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
+using Io.Prilavo.Windows.Agent.Background.Service.Dao;
 using Io.Prilavo.Windows.Agent.Background.Service.EventMgt;
 using Io.Prilavo.Windows.Agent.Background.Service.Util;
 using Io.Prilavo.Windows.Agent.Background.Service.Model;

@@ -64,9 +64,6 @@ namespace WUApiLib
     [System.Runtime.InteropServices.ComImport]
     public interface ISearchResult
     {
-        /// <summary>
-        /// UpdateCollection is referenced here but is not declared among these interfaces.
-        /// </summary>
         [System.Runtime.InteropServices.DispId(1610743811)]
         UpdateCollection Updates
         {
@@ -257,5 +254,50 @@ namespace WUApiLib
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         ISearchResult Search([System.Runtime.InteropServices.In] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string criteria);
+    }
+
+    /// <summary>
+    /// The updates a search found. Only the enumerator that foreach uses is declared.
+    /// </summary>
+    [System.Reflection.DefaultMember("Item")]
+    [System.Runtime.InteropServices.TypeLibType(4160)]
+    [System.Runtime.InteropServices.Guid("07F7438C-7709-4CA5-B518-91279288134E")]
+    [System.Runtime.InteropServices.ComImport]
+    public interface UpdateCollection : System.Collections.IEnumerable
+    {
+        [System.Runtime.InteropServices.DispId(-4)]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        new System.Collections.IEnumerator GetEnumerator();
+    }
+
+    [System.Runtime.InteropServices.TypeLibType(4288)]
+    [System.Runtime.InteropServices.Guid("816858A4-260D-4260-933A-2585F1ABC76B")]
+    [System.Runtime.InteropServices.ComImport]
+    public interface IUpdateSession
+    {
+        [System.Runtime.InteropServices.DispId(1610743812)]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        IUpdateSearcher CreateUpdateSearcher();
+    }
+
+    /// <summary>
+    /// new UpdateSession() creates the Windows Update Agent's session object (ProgID
+    /// Microsoft.Update.Session) through COM.
+    /// </summary>
+    [System.Runtime.InteropServices.Guid("816858A4-260D-4260-933A-2585F1ABC76B")]
+    [System.Runtime.InteropServices.CoClass(typeof(UpdateSessionClass))]
+    [System.Runtime.InteropServices.ComImport]
+    public interface UpdateSession : IUpdateSession
+    {
+    }
+
+    [System.Runtime.InteropServices.Guid("4CB43D7F-7EEE-4906-8698-60DA1C38F2FE")]
+    [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
+    [System.Runtime.InteropServices.TypeLibType(2)]
+    [System.Runtime.InteropServices.ComImport]
+    public class UpdateSessionClass
+    {
     }
 }
