@@ -123,6 +123,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service.Dao
                 }
             }
 
+            dataReader.Close();
             DatabaseConnector.CloseConnection();
 
             return enrollmentInfo;
