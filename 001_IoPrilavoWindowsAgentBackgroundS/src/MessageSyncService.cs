@@ -348,6 +348,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                       if (op.code.Equals("DEVICE_AGENT_INFO")) {
                         deviceInfo.deviceDetailsMap = networkService.activeNetworkInterface();
                         op.operationResponse = JsonConvert.SerializeObject(deviceInfo);
+                        op.status = "COMPLETED";
                       } else if (op.code.Equals("REMOTE_CONNECT")) {
                         // payLoad must be JSON text for a string-to-string map, and a missing key
                         // throws KeyNotFoundException.
