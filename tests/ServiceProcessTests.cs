@@ -65,7 +65,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service.Tests
             {
                 string probe = Path.Combine(service.Directory, "svcprobe.exe");
                 File.Copy("/bin/sleep", probe);
-                Process.Start(probe, "1").WaitForExit();
+                Process.Start(probe, "3").WaitForExit();
                 RunningService.Connect().AuthenticateWithoutToken();
 
                 using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(service.Directory, "C:/Prilavo/" + ServiceConstants.AGENT_DATABASE_NAME)))

@@ -7,8 +7,8 @@ using Io.Prilavo.Windows.Agent.Background.Service.Dao;
 namespace Io.Prilavo.Windows.Agent.Background.Service
 {
     /// <summary>
-    /// The Windows service. On start it prepares the database, opens the endpoint the UI app
-    /// calls, starts watching apps open and close, and starts the 30-second sync.
+    /// The Windows service. On start it prepares the database, starts watching apps open and
+    /// close, opens the endpoint the UI app calls, and starts the 30-second sync.
     /// </summary>
     public class BackgroundService : ServiceBase
     {
@@ -33,12 +33,11 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
             connector.ConnectionEvent += communicationService.StartCommunication;
             connector.AuthHandler += communicationService.DoAuthenticate;
             connector.FocusHandler += deviceEventManager.OnWindowFocusChanged;
+            deviceEventManager.StartAppOpenMonitoring();
+            deviceEventManager.StartAppCloseMonitoring();
             serviceHost = new ServiceHost(connector, new Uri(SERVICE_URI));
             serviceHost.AddServiceEndpoint(typeof(IBackgroundServiceConnector), new BasicHttpBinding(), "");
             serviceHost.Open();
-
-            deviceEventManager.StartAppOpenMonitoring();
-            deviceEventManager.StartAppCloseMonitoring();
 
             MessageSyncService messageSyncService = new MessageSyncService();
             messageSyncService.StartSync(messageSyncService.GetMacAddress()?.ToString());
