@@ -72,7 +72,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service.Tests
         /// </summary>
         public void Dispose()
         {
-            X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+            X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadWrite);
             store.RemoveRange(store.Certificates.Find(X509FindType.FindByIssuerDistinguishedName, ManagementStandIn.Ca, false));
             store.Close();
@@ -99,10 +99,14 @@ namespace Io.Prilavo.Windows.Agent.Background.Service.Tests
             Assert.Equal(EnrolledAgent.DeviceId, agent.Enrollment.DeviceId);
             Assert.Equal(ManagementStandIn.Uri, agent.Enrollment.GatewayBaseUri);
             Assert.Equal((int)EnrollmentInfo.Status.ACTIVE, agent.Enrollment.EnrollmentStatus);
-            X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+            X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
             X509Certificate2 certificate = store.Certificates.Find(X509FindType.FindByThumbprint, agent.Enrollment.CertThumbprint, false)[0];
             store.Close();
+            X509Store root = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+            root.Open(OpenFlags.ReadOnly);
+            Assert.Empty(root.Certificates.Find(X509FindType.FindByThumbprint, agent.Enrollment.CertThumbprint, false));
+            root.Close();
             Assert.Equal("CN=" + EnrolledAgent.DeviceId, certificate.Subject);
             Assert.Equal(ManagementStandIn.Ca, certificate.Issuer);
             Assert.Equal(EnrolledAgent.DeviceId, File.ReadAllText(ServiceConstants.tokenFileLocation));

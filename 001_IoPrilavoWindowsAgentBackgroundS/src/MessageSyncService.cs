@@ -109,7 +109,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
 
         /// <summary>
         /// Enrolls by posting a CSR whose subject is CN=device id. On success it installs the
-        /// signed certificate, with the local private key, in LocalMachine Root and stores its
+        /// signed certificate, with the local private key, in LocalMachine My and stores its
         /// thumbprint. Statuses other than 401 and 500 are not logged.
         /// </summary>
         private async void CallSCEPEndpoint()
@@ -151,7 +151,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
 
                     // sendAgentOperationPayload looks the certificate up by thumbprint in this
                     // same store, so both places must name the same store.
-                    X509Store store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+                    X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                     store.Open(OpenFlags.ReadWrite);
                     // The signed certificate carries only the public key, and the private key is
                     // needed for client TLS later.
@@ -451,7 +451,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                         return new HttpResponseMessage(HttpStatusCode.InternalServerError);
                     }
                 }
-                var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+                var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                 store.Open(OpenFlags.ReadOnly);
                 var certCollection = store.Certificates.Find(X509FindType.FindByThumbprint, enrollmentInfo.CertThumbprint,false);
                 store.Close();
