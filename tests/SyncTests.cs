@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Threading.Tasks;
 using Io.Prilavo.Windows.Agent.Background.Service.Dao;
 using Io.Prilavo.Windows.Agent.Background.Service.Model;
@@ -171,10 +172,25 @@ namespace Io.Prilavo.Windows.Agent.Background.Service.Tests
             Assert.Equal("AB12", enrollmentDAO.ReadEnrollmentData().CertThumbprint);
         }
 
+        [Fact]
+        public void AnUnreachableGatewayIsLoggedAndTheServiceGoesOn()
+        {
+            TestSupport.ClearEnrollment();
+            new EnrollmentDAO().InsertEnrollmentData(new EnrollmentInfo { DeviceId = EnrolledAgent.DeviceId, CertThumbprint = agent.Enrollment.CertThumbprint, GatewayBaseUri = "http://localhost:" + TestSupport.FreePort() });
+            MessageSyncService sync = new MessageSyncService();
+            sync.StartSync(null);
+            int logLength = TestSupport.ReadLog("").Length;
+
+            sync.RunSyncProcess(null, null);
+
+            TestSupport.Eventually(() => TestSupport.ReadLog("").Substring(logLength).Contains("Connection refused"), 60);
+        }
+
         [Theory]
-        [InlineData(HttpStatusCode.Unauthorized, "401 Received, Invalid OTP token...")]
-        [InlineData(HttpStatusCode.InternalServerError, "500 Received, Failed while calling SCEP endpoint")]
-        public void ARefusedEnrollmentIsLoggedAndEnrollsNothing(HttpStatusCode status, string logged)
+        [InlineData(HttpStatusCode.Unauthorized, "", "401 Received, Invalid OTP token...")]
+        [InlineData(HttpStatusCode.InternalServerError, "", "500 Received, Failed while calling SCEP endpoint")]
+        [InlineData(HttpStatusCode.OK, "not a certificate", "not a valid Base-64 string")]
+        public void AFailedEnrollmentIsLoggedAndEnrollsNothing(HttpStatusCode status, string body, string logged)
         {
             HttpListener server = new HttpListener();
             int port = TestSupport.FreePort();
@@ -186,7 +202,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service.Tests
                 {
                     HttpListenerContext context = server.GetContext();
                     context.Response.StatusCode = (int)status;
-                    context.Response.Close();
+                    context.Response.Close(Encoding.ASCII.GetBytes(body), false);
                 }
             });
             new CommunicationService().StartCommunication("one-time-token", ManagementStandIn.Uri, "http://localhost:" + port, EnrolledAgent.DeviceId, EnrolledAgent.PackageFamilyName);

@@ -74,36 +74,43 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
         /// <summary>
         /// Callers cannot await this method, so each tick runs independently. Without a token the
         /// device can only sync if it is already enrolled, and the enrollment row is cached after
-        /// the first read.
+        /// the first read. A failure to enroll or sync is logged, and the next tick tries again.
         /// </summary>
         public async void RunSyncProcess(object sender, ElapsedEventArgs args)
         {
-            if (serviceDataHolder.GetToken() == null)
+            try
             {
-                if (enrollmentInfo == null)
+                if (serviceDataHolder.GetToken() == null)
                 {
-                    enrollmentInfo = enrollmentDAO.ReadEnrollmentData();
-                    if (enrollmentInfo != null)
+                    if (enrollmentInfo == null)
                     {
-                        StartSyncWithServer();
+                        enrollmentInfo = enrollmentDAO.ReadEnrollmentData();
+                        if (enrollmentInfo != null)
+                        {
+                            await StartSyncWithServer();
+                        }
+                    } else
+                    {
+                        await StartSyncWithServer();
                     }
                 } else
                 {
-                    StartSyncWithServer();
+                    // With a token present, enrollment is re-read every tick, so the row written by
+                    // CallSCEPEndpoint switches the next tick from enrolling to syncing.
+                    enrollmentInfo = enrollmentDAO.ReadEnrollmentData();
+                    if(enrollmentInfo == null)
+                    {
+                        LogUtil.WriteLog("Starting SCEP enrollment");
+                        await CallSCEPEndpoint();
+                    } else
+                    {
+                        await StartSyncWithServer();
+                    }
                 }
-            } else
+            }
+            catch (Exception e)
             {
-                // With a token present, enrollment is re-read every tick, so the row written by
-                // CallSCEPEndpoint switches the next tick from enrolling to syncing.
-                enrollmentInfo = enrollmentDAO.ReadEnrollmentData();
-                if(enrollmentInfo == null)
-                {
-                    LogUtil.WriteLog("Starting SCEP enrollment");
-                    CallSCEPEndpoint();
-                } else
-                {
-                    StartSyncWithServer();
-                }
+                LogUtil.WriteLog(e.Message);
             }
         }
 
@@ -112,7 +119,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
         /// signed certificate, with the local private key, in LocalMachine My and stores its
         /// thumbprint. Statuses other than 401 and 500 are not logged.
         /// </summary>
-        private async void CallSCEPEndpoint()
+        private async Task CallSCEPEndpoint()
         {
             using (var client = new HttpClient())
             {
@@ -330,7 +337,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
         /// second PUT returns the whole list, so skipped and unknown operations go back with the
         /// status they arrived with.
         /// </summary>
-        private async void StartSyncWithServer()
+        private async Task StartSyncWithServer()
         {
             HttpResponseMessage response = await sendAgentOperationPayload(null);
 
