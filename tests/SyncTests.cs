@@ -16,7 +16,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service.Tests
     /// <summary>
     /// One device, as the UI app hands it to the service, enrolled by the first sync tick against
     /// the management stand-in; the second tick runs the stand-in's pending operations on the
-    /// netsh.exe, cmd.exe and Win32 stand-ins.
+    /// cmd.exe and Win32 stand-ins, with netsh.exe showing a wireless network.
     /// </summary>
     public class EnrolledAgent : IDisposable
     {
@@ -113,14 +113,18 @@ namespace Io.Prilavo.Windows.Agent.Background.Service.Tests
             Assert.Equal(EnrolledAgent.DeviceId, File.ReadAllText(ServiceConstants.tokenFileLocation));
         }
 
+        /// <summary>
+        /// This machine's active interface is wired, so the wireless network netsh shows is not its.
+        /// </summary>
         [Fact]
-        public void DeviceAgentInfoReportsTheWirelessNetworkNetshShows()
+        public void DeviceAgentInfoReportsTheWiredInterfaceWithoutWirelessData()
         {
             JObject operation = agent.Returned[1];
             Assert.Equal("COMPLETED", (string)operation["status"]);
             JObject details = (JObject)JObject.Parse((string)operation["operationResponse"])["deviceDetailsMap"];
-            Assert.Equal("HomeNet", (string)details[NetworkConstants.WIN_NETWORK_SSID]);
-            Assert.Equal("88%", (string)details[NetworkConstants.WIN_NETWORK_SIGNAL_STRENGTH]);
+            Assert.Equal("Ethernet", (string)details[NetworkConstants.WIN_NETWORK_INTERFACE_TYPE]);
+            Assert.Null((string)details[NetworkConstants.WIN_NETWORK_SSID]);
+            Assert.Null((string)details[NetworkConstants.WIN_NETWORK_SIGNAL_STRENGTH]);
         }
 
         [Fact]

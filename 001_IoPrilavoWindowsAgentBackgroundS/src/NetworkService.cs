@@ -62,9 +62,9 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                     }
                     dataMap.Add(NetworkConstants.WIN_NETWORK_SUPPORT, interfaceType);
 
-                    // Any interface whose name is not exactly "Ethernet" gets data from netsh's
-                    // WLAN output. Otherwise the wireless values added below are null.
-                    if (!ni.Name.Equals("Ethernet"))
+                    // Only a wireless interface gets data from netsh's WLAN output. Otherwise the
+                    // wireless values added below are null.
+                    if (ni.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
                         wirelessNetworkData();
                     dataMap.Add(NetworkConstants.WIN_NETWORK_SSID, wirelessNetwork.SSID);
                     dataMap.Add(NetworkConstants.WIN_NETWORK_BSSID, wirelessNetwork.BSSID);
