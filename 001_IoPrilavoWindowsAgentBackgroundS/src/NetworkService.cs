@@ -119,7 +119,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
             if (s.Contains(filter)) { // filter the specific types : SSID, Radio type, bssid
                 value = s.Substring(s.IndexOf(filter));
                 value = value.Substring(value.IndexOf(":"));
-                value = value.Substring(2, value.IndexOf("\n")).Trim();
+                value = value.Substring(1).Split('\n')[0].Trim();
             }
             return value;
         }
