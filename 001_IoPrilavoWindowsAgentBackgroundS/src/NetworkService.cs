@@ -108,6 +108,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
             wirelessNetwork.TransmitRateMbps = specificDataFilter(outputReader, "Transmit rate (Mbps)");
 
             p.WaitForExit();
+            p.Dispose();
         }
 
         /// <summary>
