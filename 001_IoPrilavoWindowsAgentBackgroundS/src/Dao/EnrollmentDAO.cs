@@ -104,27 +104,32 @@ namespace Io.Prilavo.Windows.Agent.Background.Service.Dao
             // This stays null when no row with ID 1 exists, and callers have to handle that null.
             EnrollmentInfo enrollmentInfo = null;
 
-            //Create information object from row info
-            if (dataReader.HasRows)
+            try
             {
-                while (dataReader.Read())
+                //Create information object from row info
+                if (dataReader.HasRows)
                 {
-                    // The ordinals assume the column order ID, DEVICE_ID, ENROLLMENT_STATUS,
-                    // CERT_THUMBPRINT, GATEWAY_BASE_URI. If the table is reordered, these reads
-                    // break. GetString throws if the column holds NULL.
-                    enrollmentInfo = new EnrollmentInfo()
+                    while (dataReader.Read())
                     {
-                        DeviceId = dataReader.GetString(1),
-                        EnrollmentStatus = dataReader.GetInt32(2),
-                        CertThumbprint = dataReader.GetString(3),
-                        GatewayBaseUri = dataReader.GetString(4)
-                    };
-                    break; //first row
+                        // The ordinals assume the column order ID, DEVICE_ID, ENROLLMENT_STATUS,
+                        // CERT_THUMBPRINT, GATEWAY_BASE_URI. If the table is reordered, these reads
+                        // break. GetString throws if the column holds NULL.
+                        enrollmentInfo = new EnrollmentInfo()
+                        {
+                            DeviceId = dataReader.GetString(1),
+                            EnrollmentStatus = dataReader.GetInt32(2),
+                            CertThumbprint = dataReader.GetString(3),
+                            GatewayBaseUri = dataReader.GetString(4)
+                        };
+                        break; //first row
+                    }
                 }
             }
-
-            dataReader.Close();
-            DatabaseConnector.CloseConnection();
+            finally
+            {
+                dataReader.Close();
+                DatabaseConnector.CloseConnection();
+            }
 
             return enrollmentInfo;
         }
