@@ -13,7 +13,7 @@ root=$(dirname "$stubs")
 operations=$(realpath "${1:-$stubs/operations.json}")
 port=${PORT:-8280}
 token=${TOKEN:-$(openssl rand -hex 12)}
-service=$root/001_IoPrilavoWindowsAgentBackgroundS/bin/Debug/net48
+service=$root/Io.Prilavo.Windows.Agent.Background.Service/bin/Debug/net48
 run=$stubs/run
 
 dotnet build "$root/PrilavoWindowsAgent.sln" -nologo -v quiet
