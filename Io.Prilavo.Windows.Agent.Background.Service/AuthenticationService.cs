@@ -70,7 +70,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             // StringContent starts as text/plain. Only the media type is replaced here, and its
             // charset parameter stays.
-            request.Content.Headers.ContentType.MediaType = "application/json";
+            request.Content.Headers.ContentType.MediaType = ServiceConstants.contentType;
 
             try
             {

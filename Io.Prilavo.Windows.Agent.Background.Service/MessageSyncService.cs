@@ -145,7 +145,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                 var csr = new Pkcs10CertificationRequest(new Asn1SignatureFactory("SHA256withRSA", keyPair.Private), subject, keyPair.Public, null);
                 certificateDetails.csr = Convert.ToBase64String(csr.GetEncoded());
                 request.Content = new StringContent(JsonConvert.SerializeObject(certificateDetails));
-                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                request.Content.Headers.ContentType = new MediaTypeHeaderValue(ServiceConstants.contentType);
                 var response = await client.SendAsync(request);
                 
                 if (response.IsSuccessStatusCode)
@@ -352,11 +352,11 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                     List<Operation> oprationList = JsonConvert.DeserializeObject<List<Operation>>(responseBody);
 
                     foreach (Operation op in oprationList) {
-                      if (op.code.Equals("DEVICE_AGENT_INFO")) {
+                      if (op.code.Equals(ServiceConstants.DEVICE_AGENT_INFO)) {
                         deviceInfo.deviceDetailsMap = networkService.activeNetworkInterface();
                         op.operationResponse = JsonConvert.SerializeObject(deviceInfo);
                         op.status = "COMPLETED";
-                      } else if (op.code.Equals("REMOTE_CONNECT")) {
+                      } else if (op.code.Equals(ServiceConstants.REMOTE_CONNECT)) {
                         // payLoad must be JSON text for a string-to-string map, and a missing key
                         // throws KeyNotFoundException.
                         Dictionary<string, string> remoteSessionPayload = JsonConvert.DeserializeObject<Dictionary<string, string>>(op.payLoad.ToString());
@@ -379,7 +379,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                         catch (Exception e) {
                           LogUtil.WriteLog("Error occurred while connecting..." + e.Message);
                         }
-                      } else if (op.code.Equals("INSTALL_STORE_APPLICATION")) {
+                      } else if (op.code.Equals(ServiceConstants.INSTALL_STORE_APPLICATION)) {
                         Dictionary<string, string> storeApplication = JsonConvert.DeserializeObject<Dictionary<string, string>>(op.payLoad.ToString());
                         // The identifier must start with a letter or digit and use only letters,
                         // digits, '.', '_', '+' and '-'. "Vendor.App" passes, while "-x" and ""
@@ -396,7 +396,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                         // "\"Vendor.App\"".
                         op.operationResponse = JsonConvert.SerializeObject(storeApplication["packageIdentifier"]);
                         op.status = "COMPLETED";
-                      } else if (op.code.Equals("UNINSTALL_STORE_APPLICATION")) {
+                      } else if (op.code.Equals(ServiceConstants.UNINSTALL_STORE_APPLICATION)) {
                         Dictionary<string, string> storeApplication = JsonConvert.DeserializeObject<Dictionary<string, string>>(op.payLoad.ToString());
                         if (!IsSafePackageIdentifier(storeApplication["packageIdentifier"])) {
                           LogUtil.WriteLog("Invalid package identifier received.");
@@ -406,7 +406,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                         ApplicationLoader.CreateProcessInConsoleSession(applicationName, false);
                         op.operationResponse = JsonConvert.SerializeObject(storeApplication["packageIdentifier"]);
                         op.status = "COMPLETED";
-                      } else if (op.code.Equals("OS_UPDATES_INFO")) {
+                      } else if (op.code.Equals(ServiceConstants.OS_UPDATES_INFO)) {
                         WindowsUpdateService updateService = new WindowsUpdateService();
                         List<WindowsUpdate> updates = updateService.CheckForUpdates();
                         op.operationResponse = JsonConvert.SerializeObject(updates);
@@ -490,7 +490,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                 agentResponse.operationPayload = agentOperationPayload;
             }
             request.Content = new StringContent(JsonConvert.SerializeObject(agentResponse));
-            request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+            request.Content.Headers.ContentType = new MediaTypeHeaderValue(ServiceConstants.contentType);
             return await _client.SendAsync(request);
         }
     }
