@@ -69,7 +69,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                 // Stored times are in milliseconds and are cut down to whole seconds. For example,
                 // "1700000000123" becomes "1700000000". A non-numeric value throws
                 // FormatException.
-                newEventInfo.eventDateTime = ((long.Parse(eventInfo.eventDateTime) / 1000)).ToString();
+                newEventInfo.eventDateTime = (long.Parse(eventInfo.eventDateTime) / 1000).ToString();
                 managedEventList.Add(newEventInfo);
             }
             return managedEventList;

@@ -289,11 +289,11 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
             LogUtil.WriteLog("Calling the WmicCsproductCommandSystemInfo() method.");
             var systemInfo = WmicCsproductCommandSystemInfo();
             //Properties should equal to MAC_ADDRESS=08-2A-1K-A2
-            string queryString = ("properties=");
+            string queryString = "properties=";
             // For example, macAddr "AA-BB-CC" gives "properties=MAC_ADDRESS%3DAA-BB-CC", because
             // '=' is encoded as %3D.
             string query = WebUtility.UrlEncode("MAC_ADDRESS" + "=" + this.macAddr);
-            queryString = queryString + query.ToString();
+            queryString = queryString + query;
 
             // apiURI ends with '?', so the query string is appended directly.
             string requestUri = _client.BaseAddress?.ToString() + ServiceConstants.apiURI + queryString;
@@ -349,9 +349,9 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                     DeviceInfo deviceInfo = new DeviceInfo();
 
                     String responseBody = await response.Content.ReadAsStringAsync();
-                    List<Operation> oprationList = JsonConvert.DeserializeObject<List<Operation>>(responseBody);
+                    List<Operation> operationList = JsonConvert.DeserializeObject<List<Operation>>(responseBody);
 
-                    foreach (Operation op in oprationList) {
+                    foreach (Operation op in operationList) {
                       if (op.code.Equals(ServiceConstants.DEVICE_AGENT_INFO)) {
                         deviceInfo.deviceDetailsMap = networkService.activeNetworkInterface();
                         op.operationResponse = JsonConvert.SerializeObject(deviceInfo);
@@ -373,7 +373,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                           string applicationName = "cmd.exe /C start shell:AppsFolder\\" + serviceDataHolder.GetPackageFamilyName() + "!App RemoteConnect " + remoteSessionPayload["serverUrl"] + "/remote/session/devices/windows/" + serviceDataHolder.GetDeviceId() + "/" + op.id.ToString() + "?websocketToken=" + remoteSessionPayload["uuidToValidateDevice"];
                           // The process starts in the console user's session. COMPLETED means the
                           // launch call returned, not that a session connected.
-                          bool remoteConnected = ApplicationLoader.CreateProcessInConsoleSession(applicationName, false);
+                          ApplicationLoader.CreateProcessInConsoleSession(applicationName, false);
                           op.status = "COMPLETED";
                         }
                         catch (Exception e) {
@@ -415,7 +415,7 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
                     }
 
                     // The response to this report is not inspected.
-                    HttpResponseMessage agentPayload = await sendAgentOperationPayload(oprationList);
+                    await sendAgentOperationPayload(operationList);
                 }
             } else if (response.StatusCode.Equals(HttpStatusCode.Unauthorized)){
                 // The status is only logged here, and the next tick sends the request again.
@@ -477,11 +477,10 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
             var request = new HttpRequestMessage(HttpMethod.Put, _client.BaseAddress?.ToString() + "api/device-mgt/windows/mssl/v1.0/agent/" + enrollmentInfo.DeviceId + "/pending-operations");
             request.Headers.Add("mutual-auth-header", "mutual-auth-enabled");
             AgentResponse agentResponse = new AgentResponse();
+            agentResponse.requestType = ServiceConstants.OPERATION_RESPONSE_KEY;
             // SerializeObject(null) returns the text "null", and that text is what
             // windowsEventPayload carries.
-            List<string> events = null;
-            agentResponse.requestType = ServiceConstants.OPERATION_RESPONSE_KEY;
-            agentResponse.windowsEventPayload = JsonConvert.SerializeObject(events);
+            agentResponse.windowsEventPayload = JsonConvert.SerializeObject(null);
             if (agentOperationPayload == null)
             {
                 agentResponse.operationPayload = new List<Operation>();

@@ -93,19 +93,18 @@ namespace Io.Prilavo.Windows.Agent.Background.Service
             p.StartInfo.RedirectStandardOutput = true;
             p.Start();
 
-            StreamReader streamReader = p.StandardOutput;
-            string outputReader = streamReader.ReadToEnd();
+            string output = p.StandardOutput.ReadToEnd();
 
-            wirelessNetwork.SSID = specificDataFilter(outputReader, "SSID");
-            wirelessNetwork.BSSID = specificDataFilter(outputReader, "BSSID");
-            wirelessNetwork.GUID = specificDataFilter(outputReader, "GUID");
-            wirelessNetwork.Signal = specificDataFilter(outputReader, "Signal");
-            wirelessNetwork.State = specificDataFilter(outputReader, "State");
-            wirelessNetwork.Description = specificDataFilter(outputReader, "Description");
-            wirelessNetwork.RadioType = specificDataFilter(outputReader, "Radio type");
-            wirelessNetwork.Authentication = specificDataFilter(outputReader, "Authentication");
-            wirelessNetwork.ReceiveRateMbps = specificDataFilter(outputReader, "Receive rate (Mbps)");
-            wirelessNetwork.TransmitRateMbps = specificDataFilter(outputReader, "Transmit rate (Mbps)");
+            wirelessNetwork.SSID = specificDataFilter(output, "SSID");
+            wirelessNetwork.BSSID = specificDataFilter(output, "BSSID");
+            wirelessNetwork.GUID = specificDataFilter(output, "GUID");
+            wirelessNetwork.Signal = specificDataFilter(output, "Signal");
+            wirelessNetwork.State = specificDataFilter(output, "State");
+            wirelessNetwork.Description = specificDataFilter(output, "Description");
+            wirelessNetwork.RadioType = specificDataFilter(output, "Radio type");
+            wirelessNetwork.Authentication = specificDataFilter(output, "Authentication");
+            wirelessNetwork.ReceiveRateMbps = specificDataFilter(output, "Receive rate (Mbps)");
+            wirelessNetwork.TransmitRateMbps = specificDataFilter(output, "Transmit rate (Mbps)");
 
             p.WaitForExit();
             p.Dispose();
